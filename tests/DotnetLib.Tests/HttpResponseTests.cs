@@ -1,3 +1,4 @@
+using System.Globalization;
 using DotnetLib.Constant;
 using DotnetLib.Http;
 using log4net;
@@ -72,6 +73,17 @@ namespace DotnetLib.Tests
             Assert.Same(data, result.Value);
             Assert.EndsWith("Response: {\"name\":\"n\"}", LogLine("/a1"));
             Assert.Same(data, ((OkObjectResult)HttpResponse.BuildAppResponse(Log, "/a2", "req", "-3", "ignored", data)).Value);
+        }
+
+        [Fact]
+        public void ErrorCodesAndDayFirstDates()
+        {
+            Assert.Equal(0, HttpErrorCode.Success);
+            Assert.Equal(-13, HttpErrorCode.OtpInvalid);
+            var parse = (string text) => DateTime.ParseExact(text, HttpErrorCode.ListDateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None);
+            Assert.Equal(new DateTime(DateTime.Now.Year, 4, 3), parse("03/04"));
+            Assert.Equal(new DateTime(2024, 12, 25, 8, 30, 0), parse("25/12/2024 08:30"));
+            Assert.Equal(new DateTime(2024, 12, 25), parse("2024-12-25"));
         }
     }
 }

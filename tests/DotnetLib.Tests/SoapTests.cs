@@ -1,7 +1,5 @@
-using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
-using DotnetLib.Constant;
 using DotnetLib.Soap;
 using log4net;
 using Xunit;
@@ -64,17 +62,6 @@ namespace DotnetLib.Tests
             Assert.Equal("-1|Error", SoapHandler.GetResultFromSoap(Log, "<Envelope/>").Item1);
             Assert.Equal("2", SoapHandler.GetValueFromSoap(Log, reply, "code"));
             Assert.Equal("", SoapHandler.GetValueFromSoap(Log, reply, "Missing"));
-        }
-
-        [Fact]
-        public void ErrorCodesAndDayFirstDates()
-        {
-            Assert.Equal(0, HttpErrorCode.Success);
-            Assert.Equal(-13, HttpErrorCode.OtpInvalid);
-            var parse = (string text) => DateTime.ParseExact(text, HttpErrorCode.ListDateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None);
-            Assert.Equal(new DateTime(DateTime.Now.Year, 4, 3), parse("03/04"));
-            Assert.Equal(new DateTime(2024, 12, 25, 8, 30, 0), parse("25/12/2024 08:30"));
-            Assert.Equal(new DateTime(2024, 12, 25), parse("2024-12-25"));
         }
     }
 }
