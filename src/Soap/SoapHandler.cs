@@ -35,7 +35,7 @@ namespace DotnetLib.Soap
         public static System.Net.HttpWebRequest CreateWebRequest(string url)
         {
             var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(url);
-            request.Headers.Add("SOAP:Action");
+            request.Headers.Add("SOAPAction", "\"\"");
             request.ContentType = "text/xml;charset=\"utf-8\"";
             request.Accept = "text/xml";
             request.Method = "POST";

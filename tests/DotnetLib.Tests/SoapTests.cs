@@ -50,7 +50,7 @@ namespace DotnetLib.Tests
             Assert.Equal("POST", request.Method);
             Assert.Equal("text/xml;charset=\"utf-8\"", request.ContentType);
             Assert.Equal("text/xml", request.Accept);
-            Assert.Equal("Action", request.Headers["SOAP"]);
+            Assert.Equal("\"\"", request.Headers["SOAPAction"]);
         }
 
         [Fact]
