@@ -186,7 +186,7 @@ namespace DotnetLib.Secure
             StringValues token = httpRequest.Headers["Authorization"];
 
 
-            if (token.Count == 0)
+            if (token.Count == 0 || !token[0].StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
             {
 
                 return null;
@@ -319,7 +319,7 @@ namespace DotnetLib.Secure
         {
             using (Aes aesAlg = Aes.Create())
             {
-                aesAlg.Key = Encoding.UTF8.GetBytes(key.PadRight(32).Substring(0, 32));
+                aesAlg.Key = Encoding.UTF8.GetBytes(key.PadRight(32)).Take(32).ToArray();
                 aesAlg.IV = new byte[16];
 
                 ICryptoTransform encryptor = aesAlg.CreateEncryptor(aesAlg.Key, aesAlg.IV);
@@ -339,7 +339,7 @@ namespace DotnetLib.Secure
         {
             using (Aes aesAlg = Aes.Create())
             {
-                aesAlg.Key = Encoding.UTF8.GetBytes(key.PadRight(32).Substring(0, 32));
+                aesAlg.Key = Encoding.UTF8.GetBytes(key.PadRight(32)).Take(32).ToArray();
                 aesAlg.IV = new byte[16];
 
                 ICryptoTransform decryptor = aesAlg.CreateDecryptor(aesAlg.Key, aesAlg.IV);
