@@ -42,7 +42,7 @@ namespace DotnetLib.Secure
 
         private static byte[] HashHMAC(byte[] key, byte[] message)
         {
-            var hash = new HMACSHA256(key);
+            using var hash = new HMACSHA256(key);
             return hash.ComputeHash(message);
         }
 
@@ -55,7 +55,7 @@ namespace DotnetLib.Secure
             Byte[] messageByte = ASCIIEncoding.Default.GetBytes(message);
             var tmp2 = BitConverter.ToString(messageByte).Replace("-", "");
             Byte[] messageHex = Convert.FromHexString(tmp2);
-            var hash = new HMACSHA256(keyByteHex);
+            using var hash = new HMACSHA256(keyByteHex);
             var hashValue = hash.ComputeHash(messageHex);
             return Convert.ToHexString(hashValue).ToLower();
         }
@@ -234,7 +234,7 @@ namespace DotnetLib.Secure
             byte[] encryptedData = Convert.FromBase64String(data);
 
             // Load the private key from file
-            RSA rsa = LoadPrivateKeyFromFile(privateKeyPath);
+            using RSA rsa = LoadPrivateKeyFromFile(privateKeyPath);
 
             // Decrypt the data using the private key
             byte[] decryptedData = rsa.Decrypt(encryptedData, RSAEncryptionPadding.Pkcs1);
@@ -261,7 +261,7 @@ namespace DotnetLib.Secure
         }
         public static string DecryptRSAXml(string filePath, string data)
         {
-            var rsa = new RSACryptoServiceProvider();
+            using var rsa = new RSACryptoServiceProvider();
             Encryption.FromXmlFile(rsa, filePath);
 
             var dataDecode = Convert.FromBase64String(data);
@@ -272,7 +272,7 @@ namespace DotnetLib.Secure
         }
         public static string EncryptRSAXml(string filePath, string data)
         {
-            var rsa = new RSACryptoServiceProvider();
+            using var rsa = new RSACryptoServiceProvider();
             Encryption.FromXmlFile(rsa, filePath);
 
 
@@ -375,7 +375,7 @@ namespace DotnetLib.Secure
             var encoding = new System.Text.ASCIIEncoding();
 
             byte[] keyByte = encoding.GetBytes(key);
-            var hmacsha256 = new HMACSHA256(keyByte);
+            using var hmacsha256 = new HMACSHA256(keyByte);
 
             byte[] messageBytes = System.Text.Encoding.ASCII.GetBytes(input);
             using (var stream = new MemoryStream(messageBytes))
