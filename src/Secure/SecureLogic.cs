@@ -62,17 +62,15 @@ namespace DotnetLib.Secure
 
         public static string GenRequestId()
         {
-            long milliseconds = DateTime.UtcNow.Ticks - 621355968000000000;
-            return RandomString(4) + milliseconds.ToString();
+            long ticksSinceEpoch = DateTime.UtcNow.Ticks - DateTime.UnixEpoch.Ticks;
+            return RandomString(4) + ticksSinceEpoch.ToString();
         }
         public static string GenerateBillOrder()
         {
-            long milliseconds = DateTime.UtcNow.Ticks - 621355968000000000;
             return RandomString(10) + GenerateUniqueNumber();
         }
         public static string GenerateTransactionId()
         {
-            long milliseconds = DateTime.UtcNow.Ticks - 621355968000000000;
             return RandomString(10) + GenerateUniqueNumber();
         }
         public static string GenerateUniqueNumber()
