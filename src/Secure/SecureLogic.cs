@@ -49,14 +49,10 @@ namespace DotnetLib.Secure
         public static string HashHMACHex(string key, string message)
         {
             Byte[] keyByte = ASCIIEncoding.Default.GetBytes(key);
-            var tmp1 = BitConverter.ToString(keyByte).Replace("-", "");
-            Byte[] keyByteHex = Convert.FromHexString(tmp1);
 
             Byte[] messageByte = ASCIIEncoding.Default.GetBytes(message);
-            var tmp2 = BitConverter.ToString(messageByte).Replace("-", "");
-            Byte[] messageHex = Convert.FromHexString(tmp2);
-            using var hash = new HMACSHA256(keyByteHex);
-            var hashValue = hash.ComputeHash(messageHex);
+            using var hash = new HMACSHA256(keyByte);
+            var hashValue = hash.ComputeHash(messageByte);
             return Convert.ToHexString(hashValue).ToLower();
         }
 
