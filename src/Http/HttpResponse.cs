@@ -35,7 +35,7 @@ namespace DotnetLib.Http
                     errorCode,
                     userMsg = message,
                     data
-                });;
+                });
             }
             else
             {
@@ -45,7 +45,7 @@ namespace DotnetLib.Http
                     errorCode,
                     userMsg = message,
                     data
-                });;
+                });
             }
         }     
         /// <summary>
@@ -70,7 +70,7 @@ namespace DotnetLib.Http
                     errorCode,
                     userMsg = message,
                     data
-                });;
+                });
             }
             else
             {
@@ -80,7 +80,7 @@ namespace DotnetLib.Http
                     errorCode,
                     userMsg = message,
                     data
-                });;
+                });
             }
         }
         
@@ -108,7 +108,7 @@ namespace DotnetLib.Http
                     errorCode,
                     message,
                     data
-                });;
+                });
             }
             else
             {
@@ -117,7 +117,7 @@ namespace DotnetLib.Http
                     errorCode,
                     message,
                     data
-                });;
+                });
             }
         }     
         /// <summary>
@@ -140,7 +140,7 @@ namespace DotnetLib.Http
                     errorCode,
                     message,
                     data
-                });;
+                });
             }
             else
             {
@@ -149,7 +149,7 @@ namespace DotnetLib.Http
                     errorCode,
                     message,
                     data
-                });;
+                });
             }
         }
         /// <summary>
