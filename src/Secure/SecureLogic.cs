@@ -51,8 +51,7 @@ namespace DotnetLib.Secure
             Byte[] keyByte = ASCIIEncoding.Default.GetBytes(key);
 
             Byte[] messageByte = ASCIIEncoding.Default.GetBytes(message);
-            using var hash = new HMACSHA256(keyByte);
-            var hashValue = hash.ComputeHash(messageByte);
+            var hashValue = HashHMAC(keyByte, messageByte);
             return Convert.ToHexString(hashValue).ToLower();
         }
 
